@@ -1,0 +1,49 @@
+using System;
+using Microsoft.Maui.Controls;
+using LantaVia.ApiService.NetworkModels; // For McqTestItem
+using Microsoft.Maui.Controls.Xaml;
+
+namespace LantaVia.Templates
+{
+    [XamlFilePath("Templates\\McqTestCardTemplate.xaml")]
+    public partial class McqTestCardTemplate : ContentView
+    {
+        public static readonly BindableProperty McqTestProperty =
+            BindableProperty.Create(
+                propertyName: "Data",
+                returnType: typeof(LantaVia.ApiService.NetworkModels.McqTestItem),
+                declaringType: typeof(McqTestCardTemplate),
+                defaultValue: default(LantaVia.ApiService.NetworkModels.McqTestItem),
+                defaultBindingMode: BindingMode.OneWay);
+
+        public LantaVia.ApiService.NetworkModels.McqTestItem McqTest
+        {
+            get => (LantaVia.ApiService.NetworkModels.McqTestItem)GetValue(McqTestProperty);
+            set => SetValue(McqTestProperty, value);
+        }
+
+        /// <summary>
+        /// The hosting page subscribes to this to open the test's details.
+        /// </summary>
+        public event EventHandler<McqTestItem> ViewDetailsClicked;
+
+        public McqTestCardTemplate()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The labels bind to BindingContext, not McqTest, so the item sent here can differ from
+        /// the one on the card unless both are set to the same object.
+        /// </summary>
+        private void ViewDetailsButton_ViewDetailsClicked(object sender, EventArgs e)
+        {
+            // A click with McqTest unset raises nothing, so the handler never receives a null
+            // item.
+            if (McqTest != null)
+            {
+                ViewDetailsClicked?.Invoke(this, McqTest);
+            }
+        }
+    }
+}
