@@ -1,8 +1,6 @@
 using CommunityToolkit.Maui.Behaviors;
-using CommunityToolkit.Maui.Core;
 
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Shapes;
 
 namespace LantaVia.CustomViews;
 

@@ -5,7 +5,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace LantaVia.Templates
 {
-    [XamlFilePath("Templates\\McqTestCardTemplate.xaml")]
     public partial class McqTestCardTemplate : ContentView
     {
         public static readonly BindableProperty McqTestProperty =
