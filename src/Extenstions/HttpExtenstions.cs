@@ -51,7 +51,7 @@ public static class HttpExtenstions
 
         bool wasSaveSuccessfull = false;
 
-        if (userInfo != null && db != null && data.Status == ResourceStatus.Success)
+        if (userInfo != null && db != null && data.Status == Status.Success)
         {
             if (userInfo?.personal_info != null && userInfo?.personal_info.mobile != null && userInfo?.personal_info.ck != null)
             {
@@ -213,6 +213,8 @@ public static class HttpExtenstions
 
             // Show the window
             Application.Current?.OpenWindow(cookieWindow);
+#else
+            tcs.SetResult(true);
 #endif
             
         });

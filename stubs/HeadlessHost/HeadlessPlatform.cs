@@ -10,6 +10,12 @@ public static class HeadlessPlatform
 {
     public static string DataDirectory { get; private set; }
 
+    public static HostConnectivity Network { get; } = new();
+
+    public static HostBrowser Browser { get; } = new();
+
+    public static HostFilePicker FilePicker { get; } = new();
+
     /// <summary>Installs the dispatcher and the Essentials the app calls, on one data folder.</summary>
     public static void Install(string dataDirectory)
     {
@@ -17,6 +23,11 @@ public static class HeadlessPlatform
         DispatcherProvider.SetCurrent(new HostDispatcherProvider());
         SetInternal(typeof(FileSystem), "SetCurrent", new HostFileSystem(DataDirectory));
         SetInternal(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(DataDirectory, "secure.json")));
+        SetInternal(typeof(Connectivity), "SetCurrent", Network);
+        SetInternal(typeof(Browser), "SetDefault", Browser);
+        SetInternal(typeof(FilePicker), "SetDefault", FilePicker);
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
+            .Invoke(null, new object[] { (Func<bool>)(() => true), (Action<Action>)(action => action()) });
     }
 
     internal static void SetInternal(Type type, string method, object implementation) =>
@@ -72,6 +83,43 @@ class HostTimer : IDispatcherTimer
         timer?.Dispose();
         timer = null;
     }
+}
+
+/// <summary>The network as the app sees it; the host can switch it off.</summary>
+public class HostConnectivity : IConnectivity
+{
+    public bool Online { get; set; } = true;
+
+    public NetworkAccess NetworkAccess => Online ? NetworkAccess.Internet : NetworkAccess.None;
+
+    public IEnumerable<ConnectionProfile> ConnectionProfiles => Online ? new[] { ConnectionProfile.Ethernet } : Array.Empty<ConnectionProfile>();
+
+    public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+}
+
+/// <summary>A browser that prints the address it is asked to open.</summary>
+public class HostBrowser : IBrowser
+{
+    public List<string> Opened { get; } = new();
+
+    public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
+    {
+        Opened.Add(uri.ToString());
+        Console.WriteLine($"(browser) {uri}");
+        return Task.FromResult(true);
+    }
+}
+
+/// <summary>A file picker that answers with the path set beforehand (typed in the host).</summary>
+public class HostFilePicker : IFilePicker
+{
+    public string NextPath { get; set; }
+
+    public Task<FileResult> PickAsync(PickOptions options) =>
+        Task.FromResult(NextPath == null ? null : new FileResult(NextPath));
+
+    public Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options) =>
+        Task.FromResult<IEnumerable<FileResult>>(NextPath == null ? Array.Empty<FileResult>() : new[] { new FileResult(NextPath) });
 }
 
 class HostFileSystem(string root) : IFileSystem

@@ -4,14 +4,38 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using System;
 using LantaVia.ApiService.NetworkModels;
-using LantaVia.ApiService.Services;
-using LantaVia.CustomDesigns;
+using LantaVia.MiscField.Interfaces;
+using LantaVia.Storage;
 using LantaVia.Utils;
 using LantaVia.ViewModels;
 namespace LantaVia.Views.CorePages;
 
 public partial class Courses : ContentPage
 {
+    readonly ILogger<Courses> logger;
+    readonly CoursesViewModel viewModel;
+    readonly ISmallDataStorage storage;
+    readonly UniqueIdHelper uniqueIdHelper;
+    readonly IUserInfoContainer infoContainer;
+    readonly ServerLogger serverLogger;
+
+    public Courses(ILogger<Courses> logger, CoursesViewModel viewModel, ISmallDataStorage storage, UniqueIdHelper uniqueIdHelper, IUserInfoContainer infoContainer, ServerLogger serverLogger)
+    {
+        InitializeComponent();
+        BindingContext = this.viewModel = viewModel;
+        this.logger = logger;
+        this.storage = storage;
+        this.uniqueIdHelper = uniqueIdHelper;
+        this.infoContainer = infoContainer;
+        this.serverLogger = serverLogger;
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await viewModel.LoadAsync();
+    }
+
     private async Task ScrollIndicatorGoLeft() {
         try {
         } catch (Exception e) {
@@ -111,6 +135,7 @@ public partial class Courses : ContentPage
         {
             try
             {
+                await ScrollIndicatorGoRight();
             }
             catch (Exception e)
             {

@@ -11,7 +11,6 @@ using LantaVia.Popups;
 using Microsoft.Maui.Networking;
 using LantaVia.Utils;
 using LantaVia.Storage;
-using CommunityToolkit.Maui.Markup;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 

@@ -1,0 +1,8 @@
+using System.Diagnostics;
+
+namespace LantaVia.Utils;
+
+public class ProcessLauncher
+{
+    public Process Start(ProcessStartInfo info) => Process.Start(info);
+}

@@ -1,0 +1,20 @@
+using LantaVia.ViewModels;
+
+namespace LantaVia.Views;
+
+public partial class NoticeBoardPage : ContentPage
+{
+    private readonly NoticeBoardViewModel viewModel;
+
+    public NoticeBoardPage(NoticeBoardViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = this.viewModel = viewModel;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        viewModel.FetchAnnouncements();
+    }
+}
