@@ -42,10 +42,7 @@ public sealed class HostSession
         Cert.public_pin_cert_hash = server.PublicKeyPin;
         Environment.SetEnvironmentVariable("LANTAVIA_API_URL", server.BaseUrl);
 
-        var storage = new SecureSmallDataStorage();
-        if (await storage.GetToken() == null)
-            await storage.storeToken(server.Data["token"].ToString());
-        server.RegisterDevice(await new UniqueIdHelper().getUUIDInLast(storage));
+        await session.SignInAsync();
 
         session.mauiApp = MauiProgram.CreateMauiApp(builder =>
         {
@@ -65,6 +62,18 @@ public sealed class HostSession
         await session.App.Started;
         session.Hook();
         return session;
+    }
+
+    /// <summary>
+    /// The stand-in for the sign-in flow: with no token stored, the data's token is stored; the
+    /// device id the app will send is registered with the server.
+    /// </summary>
+    public async Task SignInAsync()
+    {
+        var storage = new SecureSmallDataStorage();
+        if (await storage.GetToken() == null)
+            await storage.storeToken(Server.Data["token"].ToString());
+        Server.RegisterDevice(await new UniqueIdHelper().getUUIDInLast(storage));
     }
 
     Task<bool> ShowAlert(AlertArguments alert)

@@ -31,15 +31,16 @@ public class CoreTests
     [Fact]
     public async Task TokenHandlerAddsHeadersAndFallsBackToStoredId()
     {
-        TestPlatform.ClearStorage();
+        _ = TestPlatform.Session;
         var storage = new SecureSmallDataStorage();
-        await storage.storeToken("tok-1");
+        await storage.setDoesMoterboardIdWork(true);
+        await storage.setDoesProcessorIdWork(true);
         var capture = new Capture();
         var client = new HttpClient(new TokenHandler(capture, storage, new UniqueIdHelper()));
 
         await client.GetAsync("https://127.0.0.1/api/v1/courses/");
         var first = capture.Last;
-        Assert.Equal("Bearer tok-1", first.Headers.Authorization.ToString());
+        Assert.Equal("Bearer sample-token", first.Headers.Authorization.ToString());
         Assert.Equal("WC", first.Headers.GetValues("S").Single());
         Assert.Equal("251203", first.Headers.GetValues("V").Single());
         Assert.Equal("application/json; version=1.0", first.Headers.Accept.ToString());
@@ -95,11 +96,7 @@ public class CoreTests
         Assert.Equal("Opened 3 times", new OpenCountConverter().Convert(3, null, null, culture));
     }
 
-    static void UseAppResources()
-    {
-        Application.Current = new Application { MainPage = new ContentPage() };
-        Application.Current.Resources.MergedDictionaries.Add(new LantaVia.Resources.AppStyles());
-    }
+    static void UseAppResources() => _ = TestPlatform.Session;
 
     [Fact]
     public void ReadMoreShowsThePopupAndItsCloseRaisesPopupClosed()
