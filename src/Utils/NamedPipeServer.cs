@@ -1,14 +1,17 @@
+using System.Collections.Concurrent;
 using System.IO.Pipes;
 using System.Text;
 
 namespace LantaVia.Utils;
 
 /// <summary>
-/// Serves one line of text to each client of a named pipe until stopped. On Linux and macOS .NET
-/// maps the pipe name to a Unix domain socket.
+/// Serves one line of text to each client of a named pipe until stopped, or until a newer server
+/// of the same pipe starts, so a program started later never reads older text. On Linux and macOS
+/// .NET maps the pipe name to a Unix domain socket.
 /// </summary>
 public class NamedPipeServer
 {
+    private static readonly ConcurrentDictionary<string, NamedPipeServer> Serving = new();
     private readonly string _pipeName;
     private readonly CancellationTokenSource _stop = new();
 
@@ -19,6 +22,11 @@ public class NamedPipeServer
 
     public async Task StartServerAsync(string message)
     {
+        Serving.AddOrUpdate(_pipeName, this, (name, earlier) =>
+        {
+            earlier.StopServer();
+            return this;
+        });
         var bytes = Encoding.UTF8.GetBytes(message + "\n");
         while (!_stop.IsCancellationRequested)
         {

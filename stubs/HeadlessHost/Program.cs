@@ -8,6 +8,7 @@ public static class Program
     {
         var dataDirectory = args.FirstOrDefault() ?? Path.Combine(Path.GetTempPath(), "LantaVia");
         var session = await HostSession.StartAsync(dataDirectory, Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+        await Task.Delay(500);
         Console.WriteLine(session.Screen());
         for (string line; (line = Console.ReadLine()) != null && line != "quit";)
         {

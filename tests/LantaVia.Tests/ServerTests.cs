@@ -50,6 +50,7 @@ public class ServerTests
         Assert.Equal("ck-sample-100", await SecureStorage.Default.GetAsync("ck"));
         Assert.Equal("Asha Rao", (await (await factory.GetDatabaseInstance()).GetUserInfoAsync()).personal_info.name);
 
+        await Task.Delay(300);
         try
         {
             await storage.storeToken("revoked-token");
@@ -62,7 +63,7 @@ public class ServerTests
         {
             await session.SignInAsync();
             await HttpExtenstions.FetchUserInfo(TestPlatform.Get<LoginAndAuthService>(), storage, factory);
-            await session.GoToAsync("//Course");
+            await session.GoToAsync("//Home");
         }
     }
 
@@ -79,6 +80,7 @@ public class ServerTests
     {
         var session = TestPlatform.Session;
         var deviceId = await new SecureSmallDataStorage().getUUID();
+        await Task.Delay(300); // loads that the page shown started are answered first
         try
         {
             lock (session.Server.Data)
@@ -93,7 +95,7 @@ public class ServerTests
         {
             lock (session.Server.Data)
                 session.Server.Data["device_codes"] = new JsonObject();
-            await session.GoToAsync("//Course");
+            await session.GoToAsync("//Home");
         }
     }
 
