@@ -1,8 +1,8 @@
-using System.Diagnostics;
-
 namespace LantaVia.Utils;
 
+/// <summary>
+/// LiveClassLauncher only constructs it; the launch itself goes through Process.Start.
+/// </summary>
 public class ProcessLauncher
 {
-    public Process Start(ProcessStartInfo info) => Process.Start(info);
 }
