@@ -1,19 +1,20 @@
 using LantaVia.ApiService.NetworkModels;
 using LantaVia.Factory;
 using LantaVia.MiscField.Interfaces;
+using LantaVia.Utils;
 
 namespace LantaVia.MiscField;
 
-public class UserInfoContainer(DatabaseFactory factory) : IUserInfoContainer
+public class UserInfoContainer(DatabaseFactory factory, LatencyChecker latencyChecker) : IUserInfoContainer
 {
     private UserInfo userInfo;
 
     public UserInfo getUserInfo() => userInfo;
 
     /// <summary>
-    /// No mirror test result is kept between runs, so the mirrors are measured again.
+    /// The mirror that the app's latency check kept, or null while none was measured or answered.
     /// </summary>
-    public MirrorTestInfo getMirrorTestInfo() => null;
+    public MirrorTestInfo getMirrorTestInfo() => latencyChecker.GetBestUrl() is string bestUrl ? new MirrorTestInfo { BestUrl = bestUrl } : null;
 
     /// <summary>
     /// Fills the container from the local database.

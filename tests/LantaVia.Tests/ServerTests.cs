@@ -90,6 +90,8 @@ public class ServerTests
             Assert.Equal(code == "D0006" ? "Please complete your personal info." : "This device needs your attention", result.Message);
             Assert.Equal(route, session.Route);
             Assert.Contains(shown, session.Screen());
+            // A page reached again for another code shows only this visit's parameters.
+            Assert.Equal(shown.StartsWith("code: ") ? 1 : 0, session.Screen().Split("code: ").Length - 1);
         }
         finally
         {

@@ -91,6 +91,10 @@ public class StartTests
         Assert.Equal(uploads + 1, session.Server.Uploads.Count);
 
         Assert.Equal(session.Server.BaseUrl + "mirror-test/", await viewModel.GetBestVideoUrlAsync(container));
+        var reports = session.Server.Logs.Count(log => log["title"]?.ToString() == "Video mirror check failed");
+        Assert.True(reports > 0);
+        Assert.Equal(session.Server.BaseUrl + "mirror-test/", await viewModel.GetBestVideoUrlAsync(container));
+        Assert.Equal(reports, session.Server.Logs.Count(log => log["title"]?.ToString() == "Video mirror check failed"));
     }
 
     [Fact]
