@@ -9,9 +9,9 @@ namespace LantaVia.Converters {
     class UTCDateToLocalConverterWithTime : Microsoft.Maui.Controls.IValueConverter {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
             if (value != null && value is string dateTimeString) {
-                // A string is parsed as written and is not shifted to local time, unlike the
+                // A string without an offset is taken as UTC and shifted to local time, as in the
                 // DateTime branch below.
-                DateTime utcDateTime = DateTime.Parse(dateTimeString);
+                DateTime utcDateTime = DateTime.Parse(dateTimeString).ToLocalTime();
                 string monthName = ToMonthName(utcDateTime);
                 string day = utcDateTime.Day.ToString(CultureInfo.CurrentCulture);
                 string year = utcDateTime.Year.ToString(CultureInfo.CurrentCulture);

@@ -71,11 +71,12 @@ namespace LantaVia.CustomViews
         }
 
         /// <summary>
-        /// Read only once, in InitializeControl; a later change to this property does not update
-        /// the button's text.
+        /// Set on the button in InitializeControl, and again through its callback whenever it
+        /// changes.
         /// </summary>
         public static readonly BindableProperty ReadMoreTextProperty = BindableProperty.Create(
-            nameof(ReadMoreText), typeof(string), typeof(ExpandableLiteHtmlView), "Read More");
+            nameof(ReadMoreText), typeof(string), typeof(ExpandableLiteHtmlView), "Read More",
+            propertyChanged: OnReadMoreTextChanged);
 
         public string ReadMoreText
         {
@@ -203,6 +204,13 @@ namespace LantaVia.CustomViews
                 view._previewHtmlView.HeightRequest = view.PreviewHeight;
         }
 
+        // If ReadMoreText changes, update the button's text
+        private static void OnReadMoreTextChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (bindable is ExpandableLiteHtmlView view)
+                view._readMoreButton.Text = view.ReadMoreText;
+        }
+
         // If ShowReadMoreButton changes, update the button's visibility
         private static void OnShowReadMoreButtonChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -211,14 +219,13 @@ namespace LantaVia.CustomViews
         }
 
         /// <summary>
-        /// Blank or whitespace-only text is ignored, so the preview keeps the last non-blank HTML
-        /// instead of being cleared.
+        /// Blank or whitespace-only text clears the preview and leaves the button as it is.
         /// </summary>
         private void LoadPreviewContent()
         {
+            _previewHtmlView.Html = HtmlText ?? string.Empty;
             if (string.IsNullOrWhiteSpace(HtmlText)) return;
 
-            _previewHtmlView.Html = HtmlText;
             // Re-applies visibility so the button reflects ShowReadMoreButton each time content
             // loads.
             _readMoreButton.IsVisible = ShowReadMoreButton;
@@ -228,9 +235,8 @@ namespace LantaVia.CustomViews
         private async void OnReadMoreButtonClicked(object sender, EventArgs e)
         {
             var popup = new LiteHtmlPopup(HtmlText, PopupWidth, PopupHeight);
-            // The popup raises PopupClosed only from its X button; tapping outside also dismisses
-            // it, and then this handler does not run.
-            popup.PopupClosed += (s, args) =>
+            // Closed is raised however the popup is dismissed: by its X button or by a tap outside.
+            popup.Closed += (s, args) =>
             {
                 PopupClosed?.Invoke(this, EventArgs.Empty);
             };

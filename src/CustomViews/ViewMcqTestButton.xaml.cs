@@ -50,7 +50,7 @@ public partial class ViewMcqTestButton : ContentView
     {
         
 
-        TappedEventArgs newe = new TappedEventArgs(ParamertersProperty);
+        TappedEventArgs newe = new TappedEventArgs(Paramerters);
 
        
        

@@ -19,6 +19,7 @@ using System.IO;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.ApplicationModel;
 using System.Runtime.InteropServices;
+using System.Management;
 
 namespace LantaVia.Extenstions;
 
@@ -66,7 +67,9 @@ public static class HttpExtenstions
 
     public static void KillWebView2Processes()
     {
-        var processes = Process.GetProcessesByName("msedgewebview2");
+        // Other programs run the same web runtime: only the processes this app started are ended.
+        var ownProcessIds = GetOwnChildProcessIds();
+        var processes = Process.GetProcessesByName("msedgewebview2").Where(p => ownProcessIds.Contains(p.Id));
 
         foreach (var process in processes)
         {
@@ -81,7 +84,7 @@ public static class HttpExtenstions
             }
         }
 
-        var crashpad = Process.GetProcessesByName("crashpad_handler");
+        var crashpad = Process.GetProcessesByName("crashpad_handler").Where(p => ownProcessIds.Contains(p.Id));
 
         foreach (var process in crashpad)
         {
@@ -95,6 +98,32 @@ public static class HttpExtenstions
 
             }
         }
+    }
+
+    /// <summary>
+    /// The processes this app started and those they started in turn, from WMI's parent ids; none
+    /// where WMI is not there.
+    /// </summary>
+    private static HashSet<int> GetOwnChildProcessIds()
+    {
+        var ids = new HashSet<int> { Environment.ProcessId };
+        try
+        {
+            using var searcher = new ManagementObjectSearcher("SELECT ProcessId, ParentProcessId FROM Win32_Process");
+            var parents = searcher.Get().Cast<ManagementObject>()
+                .Select(p => (Id: Convert.ToInt32(p["ProcessId"]), Parent: Convert.ToInt32(p["ParentProcessId"]))).ToList();
+            int count;
+            do
+            {
+                count = ids.Count;
+                ids.UnionWith(parents.Where(p => ids.Contains(p.Parent)).Select(p => p.Id));
+            } while (ids.Count > count);
+        }
+        catch
+        {
+        }
+        ids.Remove(Environment.ProcessId);
+        return ids;
     }
 
     public static void ClearWebData()
@@ -397,6 +426,16 @@ public static class HttpExtenstions
                 foreach (var page in nav.Navigation.NavigationStack)
                 {
                     DisposeWebViewsInElement(page);
+                }
+            }
+
+            // A Shell, its items, a page or a content view holds its parts as visual children
+            if (element is not Microsoft.Maui.Controls.ILayoutController && element is not Microsoft.Maui.Controls.NavigationPage)
+            {
+                foreach (var child in ((IVisualTreeElement)element).GetVisualChildren())
+                {
+                    if (child is Element e)
+                        DisposeWebViewsInElement(e);
                 }
             }
         }

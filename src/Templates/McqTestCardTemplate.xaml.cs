@@ -9,7 +9,7 @@ namespace LantaVia.Templates
     {
         public static readonly BindableProperty McqTestProperty =
             BindableProperty.Create(
-                propertyName: "Data",
+                propertyName: nameof(McqTest),
                 returnType: typeof(LantaVia.ApiService.NetworkModels.McqTestItem),
                 declaringType: typeof(McqTestCardTemplate),
                 defaultValue: default(LantaVia.ApiService.NetworkModels.McqTestItem),

@@ -78,8 +78,6 @@ public class DNSSettingsManager
         {
             var adapters = GetActiveNetworkAdapters();
             
-            // GetActiveNetworkAdapters swallows its errors, so an empty list here can mean a
-            // failed query as well as having no adapters.
             if (!adapters.Any())
             {
                 return DNSOperationResult.CreateError("No active network adapters found");
@@ -98,9 +96,8 @@ public class DNSSettingsManager
                     var dnsServers = new[] { CLOUDFLARE_PRIMARY, CLOUDFLARE_SECONDARY };
                     var result = adapter.InvokeMethod("SetDNSServerSearchOrder", new object[] { dnsServers });
                     
-                    // A return of 1 also means the change was applied, pending a restart, but it
-                    // is treated here as a failure.
-                    if ((uint)result == 0)
+                    // A return of 1 also means the change was applied, pending a restart.
+                    if ((uint)result == 0 || (uint)result == 1)
                     {
                         success = true;
                     }
@@ -155,7 +152,7 @@ public class DNSSettingsManager
                     // back to DHCP-supplied DNS.
                     var result = adapter.InvokeMethod("SetDNSServerSearchOrder", new object[] { null });
                     
-                    if ((uint)result == 0)
+                    if ((uint)result == 0 || (uint)result == 1)
                     {
                         success = true;
                     }
@@ -290,7 +287,8 @@ public class DNSSettingsManager
         }
         catch (Exception)
         {
-            // Ignore errors, return empty list
+            // A failed query reaches the callers, which report it, rather than reading as no adapters
+            throw;
         }
 
         return adapters;

@@ -58,7 +58,17 @@ public static class FileEncryptor
                 using (CryptoStream cs = new CryptoStream(fsIn, aes.CreateDecryptor(), CryptoStreamMode.Read))
                 using (FileStream fsOut = new FileStream(filePath + ".dec", FileMode.Create, FileAccess.Write))
                 {
-                    cs.CopyTo(fsOut);
+                    try
+                    {
+                        cs.CopyTo(fsOut);
+                    }
+                    catch
+                    {
+                        // A wrong password fails the padding check: the partial .dec file goes.
+                        fsOut.Dispose();
+                        File.Delete(filePath + ".dec");
+                        throw;
+                    }
                 }
             }
         }

@@ -7,8 +7,8 @@ public class GenericUtils
 {
     
     /// <summary>
-    /// Kills every viewer and player process by exact name, but only the first process whose name
-    /// contains LIVE_CLASS_NAME.
+    /// Kills every viewer and player process by exact name, and every process whose name contains
+    /// LIVE_CLASS_NAME.
     /// </summary>
     public static void CloseChildProcesses()
     {
@@ -19,7 +19,7 @@ public class GenericUtils
             {
                 foreach (var process in processToKill)
                 {
-                    process.Kill();
+                    Kill(process);
                 }
             }
             
@@ -28,7 +28,7 @@ public class GenericUtils
             {
                 foreach (var process in playerToKill)
                 {
-                    process.Kill();
+                    Kill(process);
                 }
             }
             
@@ -36,13 +36,29 @@ public class GenericUtils
             var filtered = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
             if (filtered.Length>0)
             {
-                var process = filtered.First();
-                process.Kill();
+                foreach (var process in filtered)
+                {
+                    Kill(process);
+                }
             }
         }
         catch(Exception e)
         {
-            // The first failing Kill stops all the later ones.
+            Console.Write(e.Message);
+        }
+    }
+
+    /// <summary>
+    /// A process that can't be ended is written to the console, and the others are still ended.
+    /// </summary>
+    static void Kill(Process process)
+    {
+        try
+        {
+            process.Kill();
+        }
+        catch (Exception e)
+        {
             Console.Write(e.Message);
         }
     }

@@ -52,9 +52,11 @@ namespace LantaVia.Utils
                 Process[] newFiltered = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
                 if (newFiltered.Length > 0)
                 {
-                    var process = newFiltered.First();
-                    process.Kill();
-                    _logger.LogDebug($"Killed process: {process.ProcessName} (ID: {process.Id})");
+                    foreach (var process in newFiltered)
+                    {
+                        process.Kill();
+                        _logger.LogDebug($"Killed process: {process.ProcessName} (ID: {process.Id})");
+                    }
                 }
                 else
                 {
@@ -87,7 +89,7 @@ namespace LantaVia.Utils
             {
                 deviceId = await _uniqueIdHelper.getUUIDInLast(_storage);
             }
-            // Only one running instance is killed, so any extra matching processes keep running.
+            // Every running instance is killed before the new one starts.
             if (isStarted)
             {
                 ForceQuitLiveClass();

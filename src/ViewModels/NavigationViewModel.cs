@@ -78,6 +78,8 @@ namespace LantaVia.ViewModels
 
         public required ISmallDataStorage smallStorage;
 
+        readonly SemaphoreSlim logSendGate = new SemaphoreSlim(1, 1);
+
         public NavigationViewModel(LatencyChecker latencyChecker,ServerLogger serverLogger, 
              LogFileCompressor logFileCompressor,UserLogApiService logApiService,ISmallDataStorage smallDataStorage) 
         {
@@ -433,7 +435,18 @@ namespace LantaVia.ViewModels
 
             Task.Run(async () =>
             {
-                await SendLogToServer(infoContainer);
+                // A send still running from an earlier navigation makes this one skip, so two
+                // never pass the interval check together.
+                if (!await logSendGate.WaitAsync(0))
+                    return;
+                try
+                {
+                    await SendLogToServer(infoContainer);
+                }
+                finally
+                {
+                    logSendGate.Release();
+                }
 
             }).FireAndForgetSafeAsync();
 

@@ -24,8 +24,8 @@ public partial class NoticeBoardViewModel : ObservableObject
         if (string.IsNullOrWhiteSpace(rawUrl))
             return string.Empty;
 
-        // 1. URL decode
-        var decoded = System.Net.WebUtility.UrlDecode(rawUrl);
+        // 1. URL decode ('+' stays, as in a URL it is no space)
+        var decoded = Uri.UnescapeDataString(rawUrl);
 
         // 2. HTML decode (&amp; → &)
         decoded = System.Net.WebUtility.HtmlDecode(decoded);

@@ -67,7 +67,19 @@ public class CoreTests
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         var withTime = new UTCDateToLocalConverterWithTime();
         Assert.Equal("5 Mar 2024 02:07 PM", withTime.Convert(local, null, null, culture));
-        Assert.Equal("5 Mar 2024 09:05 AM", withTime.Convert("2024-03-05 09:05", null, null, culture));
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        try
+        {
+            Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+            TimeZoneInfo.ClearCachedData();
+            // A string without an offset is UTC, shown in local time (UTC+5:30 here).
+            Assert.Equal("5 Mar 2024 02:35 PM", withTime.Convert("2024-03-05 09:05", null, null, culture));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
         Assert.Equal("N/A", withTime.Convert(42, null, null, culture));
 
         var video = new CourseFolderItem { Item_type = "VIDEO_DOWNLOADED" };
@@ -115,6 +127,9 @@ public class CoreTests
         HostUi.Tap(HostUi.Descendants(popup).OfType<Button>().Single(b => b.Text == "X"));
         Assert.True(closed);
         Assert.DoesNotContain(popup, Popup.Open);
+
+        var renamed = new ExpandableLiteHtmlView { ReadMoreText = "Read all" };
+        Assert.Equal("Read all", HostUi.Descendants(renamed).OfType<Button>().Single().Text);
     }
 
     [Fact]
@@ -139,8 +154,12 @@ public class CoreTests
         CourseFolderItem forwarded = null;
         itemTemplate.ViewDetailsClicked += (s, item) => forwarded = item;
         var viewButton = HostUi.Descendants(itemTemplate).OfType<ViewMcqTestButton>().Single();
+        object parameter = null;
+        viewButton.ViewContnet += (s, e) => parameter = ((TappedEventArgs)e).Parameter;
+        viewButton.Paramerters = folderItem.Data;
         HostUi.Tap(HostUi.Descendants(viewButton).OfType<FlexLayout>().First());
         Assert.Same(folderItem, forwarded);
+        Assert.Same(folderItem.Data, parameter);
     }
 
     [Fact]
@@ -175,6 +194,6 @@ public class CoreTests
 
         var result = DNSSettingsManager.ToggleDNS();
         Assert.False(result.Success);
-        Assert.Equal("No active network adapters found", result.Message);
+        Assert.Equal("Error accessing network settings", result.Message);
     }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Text.Json.Nodes;
 using LantaVia.ApiService;
@@ -112,6 +113,21 @@ public class ServerTests
         HttpExtenstions.ClearWebData();
         Assert.False(Directory.Exists(Path.Combine(FileSystem.Current.AppDataDirectory, "WebView2")));
         await HttpExtenstions.ClearWebViewCookies();
+
+        // The web runtime of another program, not started by this app, keeps running.
+        var runtime = Path.Combine(FileSystem.Current.CacheDirectory, "msedgewebview2");
+        File.CreateSymbolicLink(runtime, "/bin/sleep");
+        Process.Start("sh", ["-c", $"(sh -c \"'{runtime}' 30; :\" >/dev/null 2>&1 &)"]).WaitForExit();
+        var other = Process.GetProcessesByName("msedgewebview2").Single();
+        try
+        {
+            HttpExtenstions.KillWebView2Processes();
+            Assert.False(other.WaitForExit(500));
+        }
+        finally
+        {
+            other.Kill();
+        }
         Assert.True(HttpExtenstions.IsConnectedToInternet("127.0.0.1"));
         Assert.Equal("Failed to connect to server. Please check your internet connection", "Failed to connect: refused".ModifyServerError());
     }

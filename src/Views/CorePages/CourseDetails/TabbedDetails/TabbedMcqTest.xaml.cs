@@ -2,7 +2,7 @@ namespace LantaVia.Views.CorePages.CourseDetails.TabbedDetails;
 
 public partial class TabbedMcqTest : ContentView
 {
-    public static readonly BindableProperty CourseNameProperty = BindableProperty.Create("Data", typeof(string), typeof(TabbedMcqTest));
+    public static readonly BindableProperty CourseNameProperty = BindableProperty.Create(nameof(CourseName), typeof(string), typeof(TabbedMcqTest));
     public string CourseName { get => (string)GetValue(CourseNameProperty); set => SetValue(CourseNameProperty, value); }
 
     public TabbedMcqTest()
