@@ -8,18 +8,18 @@ namespace LantaVia.Converters {
     /// </summary>
     class UTCDateToLocalConverterWithTime : Microsoft.Maui.Controls.IValueConverter {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            if (value != null && value is string dateTimeString) {
+            if (value is string dateTimeString) {
                 // A string without an offset is taken as UTC and shifted to local time, as in the
                 // DateTime branch below.
-                DateTime utcDateTime = DateTime.Parse(dateTimeString).ToLocalTime();
-                string monthName = ToMonthName(utcDateTime);
-                string day = utcDateTime.Day.ToString(CultureInfo.CurrentCulture);
-                string year = utcDateTime.Year.ToString(CultureInfo.CurrentCulture);
-                string hour = utcDateTime.ToString("hh", CultureInfo.CurrentCulture);
+                DateTime localTime = DateTime.Parse(dateTimeString).ToLocalTime();
+                string monthName = ToMonthName(localTime);
+                string day = localTime.Day.ToString(CultureInfo.CurrentCulture);
+                string year = localTime.Year.ToString(CultureInfo.CurrentCulture);
+                string hour = localTime.ToString("hh", CultureInfo.CurrentCulture);
                 // "D2" already pads to two digits, so the length check below never changes the
                 // value.
-                string minute = utcDateTime.Minute.ToString("D2", CultureInfo.CurrentCulture);
-                string amPm = utcDateTime.ToString("tt", CultureInfo.CurrentCulture);
+                string minute = localTime.Minute.ToString("D2", CultureInfo.CurrentCulture);
+                string amPm = localTime.ToString("tt", CultureInfo.CurrentCulture);
 
                 // Ensure minute is always two digits
                 if (minute.Length == 1) {
@@ -27,9 +27,8 @@ namespace LantaVia.Converters {
                 }
 
                 return $"{day} {monthName} {year} {hour}:{minute} {amPm}";
-            } else if (value != null && value is DateTime dateTime) {
-                // Only the DateTime branch converts to local time; an Unspecified Kind is treated
-                // as UTC by ToLocalTime.
+            } else if (value is DateTime dateTime) {
+                // An Unspecified Kind is treated as UTC by ToLocalTime.
                 DateTime localTime = dateTime.ToLocalTime();
                 string monthName = ToMonthName(localTime);
                 string day = localTime.Day.ToString(CultureInfo.CurrentCulture);

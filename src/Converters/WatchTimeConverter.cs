@@ -8,15 +8,14 @@ namespace LantaVia.Converters {
     class WatchTimeConverter : Microsoft.Maui.Controls.IMultiValueConverter {
         public object Convert(object[] value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             // An array of length 1 passes the length check but throws on value[1].
-            if (value != null && !(value.Length == 0) && !(value[0] == null) && !(value[1] == null)) {
-                int minutesInt = (int)value[0];
-                ApiService.NetworkModels.Data data = (ApiService.NetworkModels.Data)value[1];
+            if (value != null && value.Length != 0 && value[0] != null && value[1] != null) {
+                int totalSeconds = (int)value[0];
+                Data data = (Data)value[1];
 
-                // The first value is treated as seconds despite its name, e.g. 3725 gives
-                // 1h:2m:5s.
-                int hours = minutesInt / 3600;
-                int minutes = (minutesInt - (hours * 3600)) / 60;
-                int seconds = minutesInt % 60;
+                // The first value is in seconds, e.g. 3725 gives 1h:2m:5s.
+                int hours = totalSeconds / 3600;
+                int minutes = (totalSeconds - (hours * 3600)) / 60;
+                int seconds = totalSeconds % 60;
 
                 // The maximum is in minutes, e.g. 135 gives " out of 2h:15m"; a zero maximum adds
                 // no suffix.
@@ -27,7 +26,7 @@ namespace LantaVia.Converters {
 
                 // Under one minute shows "0m" and drops the seconds.
                 if (hours == 0 && minutes == 0) {
-                    returnString = $"{0}m";
+                    returnString = "0m";
                 } else if (hours == 0 && minutes != 0) {
                     returnString = $"{minutes}m:{seconds}s";
                 } else if (hours != 0) {
