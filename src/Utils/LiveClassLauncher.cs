@@ -49,10 +49,10 @@ namespace LantaVia.Utils
             try
             {
                 Process[] allProcesses = Process.GetProcesses();
-                Process[] newFiltered = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
-                if (newFiltered.Length > 0)
+                Process[] liveClassProcesses = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
+                if (liveClassProcesses.Length > 0)
                 {
-                    foreach (var process in newFiltered)
+                    foreach (var process in liveClassProcesses)
                     {
                         process.Kill();
                         _logger.LogDebug($"Killed process: {process.ProcessName} (ID: {process.Id})");
@@ -72,8 +72,8 @@ namespace LantaVia.Utils
         public async Task<bool> LaunchLiveClass(string liveClassId, string? token, string? orgId, string? userId, string? phoneNumber, string? nameOfUser)
         {
             Process[] allProcesses = Process.GetProcesses();
-            Process[] newFiltered = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
-            bool isStarted = newFiltered.Any(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME));
+            Process[] liveClassProcesses = allProcesses.Where(e => e.ProcessName.Contains(AppConstants.LIVE_CLASS_NAME)).ToArray();
+            bool isStarted = liveClassProcesses.Length > 0;
             string deviceId = "";
             // The device id source is tried in order: motherboard serial, then processor id, then
             // the stored UUID.
@@ -125,11 +125,11 @@ namespace LantaVia.Utils
                     _launcherTask = Task.Run(() => _pipeServer.StartServerAsync(arguments));
                 }
 
-                var timeToStart = DateTime.Now;
+                var startTime = DateTime.Now;
                 var liveClass = Process.Start(startInfo);
-                var status = await ProgramVisibilityDetector.DetectVisiblity(liveClass);
+                await ProgramVisibilityDetector.DetectVisiblity(liveClass);
                 var endTime = DateTime.Now;
-                var totalStartTime = (endTime - timeToStart).TotalSeconds;
+                var totalStartTime = (endTime - startTime).TotalSeconds;
                 // The limit is 40 seconds, although the log text says 10.
                 if (totalStartTime > 40)
                 {
@@ -141,7 +141,7 @@ namespace LantaVia.Utils
             }
             catch (Exception ex)
             {
-                await _errorLogReporter.LogError($"error on LaunchLiveClass:LiveClassLauncher.cs", ex.Message, ex?.StackTrace?.ToString() ?? "No stack trace generated");
+                await _errorLogReporter.LogError("error on LaunchLiveClass:LiveClassLauncher.cs", ex.Message, ex.StackTrace ?? "No stack trace generated");
                 _logger.LogCritical(ex, "critical error while opening live class");
                 return false;
             }

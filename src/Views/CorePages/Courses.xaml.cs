@@ -204,8 +204,8 @@ public partial class Courses : ContentPage
             if (userInfo.personal_info != null)
             {
                 // A new launcher is built on every tap, so no state is shared between launches.
-                var state = new LiveClassLauncher(serverLogger,logger, storage, uniqueIdHelper);
-                await state.LaunchLiveClass(
+                var launcher = new LiveClassLauncher(serverLogger,logger, storage, uniqueIdHelper);
+                await launcher.LaunchLiveClass(
                     item.Id,
                     token,
                     "YOUR_ORGANIZATION_ID",
