@@ -32,23 +32,19 @@ internal class TokenHandler : DelegatingHandler
     /// </summary>
     public string getDeviceId()
     {
-        var result = uniqueIdHelper.GetMotherboardSerialNumber();
-        return result;
+        return uniqueIdHelper.GetMotherboardSerialNumber();
     }
 
     public string getProcessorId()
     {
-        var result = uniqueIdHelper.GetProcessorId();
-        return result;
+        return uniqueIdHelper.GetProcessorId();
     }
 
     public bool isValid(string id)
     {
         // Null, empty and whitespace-only ids all count as invalid, and each one demotes its
         // source for good.
-        var trimmedId = id?.Trim();
-        if (string.IsNullOrWhiteSpace(trimmedId)) return false;
-        return true;
+        return !string.IsNullOrWhiteSpace(id);
     }
 
     /// <summary>

@@ -8,8 +8,8 @@ namespace LantaVia.Converters {
     /// </summary>
     public class ViewTemplateConverters : Microsoft.Maui.Controls.IValueConverter {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            if (value is CourseFolderItem && value != null && parameter != null && parameter is string) {
-                var item_type = ((CourseFolderItem)value).Item_type;
+            if (value is CourseFolderItem item && parameter is string) {
+                var item_type = item.Item_type;
                 // Enum.Parse throws if Item_type is null or not a FileTypes name, so the server
                 // values must match the enum members exactly.
                 var isVideoDownloading = (FileTypes.VIDEO_DOWNLOADING.Equals(Enum.Parse<FileTypes>(item_type)));

@@ -30,8 +30,6 @@ public partial class ViewMcqTestButton : ContentView
 
     static void OnObjectChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        var control = (ViewMcqTestButton)bindable;
-
     }
 
     #endregion
@@ -50,11 +48,7 @@ public partial class ViewMcqTestButton : ContentView
     {
         
 
-        TappedEventArgs newe = new TappedEventArgs(Paramerters);
-
-       
-       
         // With no host page subscribed, the null-conditional call does nothing.
-        ViewContnet?.Invoke(this, newe);
+        ViewContnet?.Invoke(this, new TappedEventArgs(Paramerters));
     }
 }

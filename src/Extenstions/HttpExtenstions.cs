@@ -262,7 +262,7 @@ public static class HttpExtenstions
             GenericUtils.CloseChildProcesses();
             factory.DeleteInstance();
             await ClearWebViewCookies();
-            await Shell.Current.GoToAsync($"//MainPage");
+            await Shell.Current.GoToAsync("//MainPage");
         }
     }
 
@@ -282,7 +282,7 @@ public static class HttpExtenstions
         {
             if (errorString?.Code?.Contains("D0001") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("GenericDeviceErrors"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("GenericDeviceErrors"))
                     await Shell.Current.GoToAsync("//GenericDeviceErrors", false, new Dictionary<string, object>
                     {
                         { "code", errorString.Code }
@@ -290,12 +290,12 @@ public static class HttpExtenstions
             }
             else if (errorString?.Code?.Contains("D0002") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("DeviceRegistration"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("DeviceRegistration"))
                     await Shell.Current.GoToAsync("//DeviceRegistration", false);
             }
             else if (errorString?.Code?.Contains("D0003") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("GenericDeviceErrors"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("GenericDeviceErrors"))
                     await Shell.Current.GoToAsync("//GenericDeviceErrors", false, new Dictionary<string, object>
                     {
                         { "data", errorString.Data ?? new ErrorData() },
@@ -304,7 +304,7 @@ public static class HttpExtenstions
             }
             else if (errorString?.Code?.Contains("D0004") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("DeviceMismatch"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("DeviceMismatch"))
                     await Shell.Current.GoToAsync("//DeviceMismatch", false, new Dictionary<string, object>
                     {
                         { "data", errorString.Data ?? new ErrorData() }
@@ -312,7 +312,7 @@ public static class HttpExtenstions
             }
             else if (errorString?.Code?.Contains("D0005") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("GenericDeviceErrors"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("GenericDeviceErrors"))
                     await Shell.Current.GoToAsync("//GenericDeviceErrors", false, new Dictionary<string, object>
                     {
                         { "code", errorString.Code }
@@ -320,7 +320,7 @@ public static class HttpExtenstions
             }
             else if (errorString?.Code?.Contains("S0004") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("DeviceSwitchDetected"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("DeviceSwitchDetected"))
                     await Shell.Current.GoToAsync("//DeviceSwitchDetected", false, new Dictionary<string, object>
                     {
                         { "data", errorString.Data ?? new ErrorData() }
@@ -328,7 +328,7 @@ public static class HttpExtenstions
             }
             else if (errorString?.Code?.Contains("D0006") ?? false)
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("EditPersonalInfo"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("EditPersonalInfo"))
                     await Shell.Current.GoToAsync("//EditPersonalInfo", false, new Dictionary<string, object>
                     {
                         { "data", errorString.Data ?? new ErrorData() },
@@ -337,7 +337,7 @@ public static class HttpExtenstions
             }
             else if ((errorString?.Code?.Contains("V0003") ?? false) || (errorString?.Code?.Contains("V0002") ?? false))
             {
-                if (!Shell.Current.CurrentState.Location.OriginalString.ToString().Contains("VersionUpgrade"))
+                if (!Shell.Current.CurrentState.Location.OriginalString.Contains("VersionUpgrade"))
                 {
                     try
                     {

@@ -10,14 +10,14 @@ namespace LantaVia.Templates
         public static readonly BindableProperty McqTestProperty =
             BindableProperty.Create(
                 propertyName: nameof(McqTest),
-                returnType: typeof(LantaVia.ApiService.NetworkModels.McqTestItem),
+                returnType: typeof(McqTestItem),
                 declaringType: typeof(McqTestCardTemplate),
-                defaultValue: default(LantaVia.ApiService.NetworkModels.McqTestItem),
+                defaultValue: default(McqTestItem),
                 defaultBindingMode: BindingMode.OneWay);
 
-        public LantaVia.ApiService.NetworkModels.McqTestItem McqTest
+        public McqTestItem McqTest
         {
-            get => (LantaVia.ApiService.NetworkModels.McqTestItem)GetValue(McqTestProperty);
+            get => (McqTestItem)GetValue(McqTestProperty);
             set => SetValue(McqTestProperty, value);
         }
 

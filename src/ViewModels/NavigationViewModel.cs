@@ -16,7 +16,6 @@ using LantaVia.MiscField.Interfaces;
 using LantaVia.Storage;
 using LantaVia.Utils;
 using LantaVia.ViewSpecificModels;
-using static System.Runtime.InteropServices.JavaScript.JSType;
 
 #nullable disable
 
@@ -184,7 +183,6 @@ namespace LantaVia.ViewModels
             }
 
             var userInfo = infoContainer.getUserInfo();
-            var testConfig = infoContainer.getMirrorTestInfo();
 
 
 

@@ -55,7 +55,7 @@ public partial class NoticeBoardViewModel : ObservableObject
             return;
 
         await Browser.Default.OpenAsync(
-            SanitizeUrl(url) ?? "",
+            SanitizeUrl(url),
             Microsoft.Maui.ApplicationModel.BrowserLaunchMode.SystemPreferred);
     }
 

@@ -47,11 +47,11 @@ public partial class CourseDetails : ContentPage
                 var courseId = viewModel.CourseDetailsList.First().Course_id;
                 // The size recomputation runs off the UI thread; a missing phone number falls back
                 // to "default" as the key.
-                await Task.Run((() =>
+                await Task.Run(() =>
                 {
                     viewModel.ComputeTotalCourseSize(courseId, phoneNumber ?? "default");
                     return true;
-                }));
+                });
             }catch(Exception ex)
             {
                 logger.LogWarning(ex, ": while deleting study material file");
