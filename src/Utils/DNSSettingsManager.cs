@@ -11,9 +11,9 @@ namespace LantaVia.Utils;
 /// </summary>
 public class DNSSettingsManager
 {
-    // Cloudflare DNS servers
+    // Cloudflare DNS first, Google DNS second
     private const string CLOUDFLARE_PRIMARY = "1.1.1.1";
-    private const string CLOUDFLARE_SECONDARY = "8.8.8.8";
+    private const string GOOGLE_SECONDARY = "8.8.8.8";
 
     /// <summary>
     /// Gets whether any network adapter is currently using Cloudflare DNS
@@ -70,7 +70,7 @@ public class DNSSettingsManager
     }
 
     /// <summary>
-    /// Sets DNS to Cloudflare servers (1.1.1.1, 8.8.8.8)
+    /// Sets DNS to Cloudflare (1.1.1.1), with Google (8.8.8.8) second
     /// </summary>
     public static DNSOperationResult SetCloudflareDNS()
     {
@@ -93,7 +93,7 @@ public class DNSSettingsManager
                 try
                 {
                     // The order matters: IsAdapterUsingCloudflare only checks the first entry.
-                    var dnsServers = new[] { CLOUDFLARE_PRIMARY, CLOUDFLARE_SECONDARY };
+                    var dnsServers = new[] { CLOUDFLARE_PRIMARY, GOOGLE_SECONDARY };
                     var result = adapter.InvokeMethod("SetDNSServerSearchOrder", new object[] { dnsServers });
                     
                     // A return of 1 also means the change was applied, pending a restart.
@@ -267,28 +267,21 @@ public class DNSSettingsManager
     {
         var adapters = new List<ManagementObject>();
 
-        try
+        // A failed query reaches the callers, which report it, rather than reading as no adapters
+        using (var searcher = new ManagementObjectSearcher(
+            "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = True"))
         {
-            using (var searcher = new ManagementObjectSearcher(
-                "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = True"))
+            foreach (ManagementObject adapter in searcher.Get())
             {
-                foreach (ManagementObject adapter in searcher.Get())
+                string description = adapter["Description"]?.ToString() ?? "";
+                
+                // Adapters with no description are left out as well, because IsVirtualAdapter
+                // returns true for an empty string.
+                if (!IsVirtualAdapter(description))
                 {
-                    string description = adapter["Description"]?.ToString() ?? "";
-                    
-                    // Adapters with no description are left out as well, because IsVirtualAdapter
-                    // returns true for an empty string.
-                    if (!IsVirtualAdapter(description))
-                    {
-                        adapters.Add(adapter);
-                    }
+                    adapters.Add(adapter);
                 }
             }
-        }
-        catch (Exception)
-        {
-            // A failed query reaches the callers, which report it, rather than reading as no adapters
-            throw;
         }
 
         return adapters;
@@ -299,7 +292,7 @@ public class DNSSettingsManager
         try
         {
             string[] dnsServers = adapter["DNSServerSearchOrder"] as string[] ?? Array.Empty<string>();
-            // Only the first server is compared, so a list that has CLOUDFLARE_SECONDARY alone is
+            // Only the first server is compared, so a list that has GOOGLE_SECONDARY alone is
             // not counted.
             return dnsServers.Length > 0 && dnsServers[0] == CLOUDFLARE_PRIMARY;
         }

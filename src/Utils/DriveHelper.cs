@@ -3,18 +3,17 @@ namespace LantaVia.Utils;
 public class DriveHelper
 {
     /// <summary>
-    /// Returns the free bytes, not the total, of the drive that actually holds the study material
-    /// folder; the folder is created first so its path resolves.
+    /// Returns the free bytes of the drive that actually holds the study material folder; the
+    /// folder is created first so its path resolves.
     /// </summary>
-    public  static long  getDriveSize()
+    public  static long  getDriveFreeSpace()
     {
-        string result = Path.Combine(FileSystem.Current.AppDataDirectory, "LorveRix", "StudyMaterial");
-        if (!Directory.Exists(result))
+        string studyMaterialFolder = Path.Combine(FileSystem.Current.AppDataDirectory, "LorveRix", "StudyMaterial");
+        if (!Directory.Exists(studyMaterialFolder))
         {
-            Directory.CreateDirectory(result);
+            Directory.CreateDirectory(studyMaterialFolder);
         }
 
-        var (symlinkDrive, symlinkFreeSpace, symlinkTotalSize) = DriveSpaceChecker.GetSymlinkDriveSpace(result);
-        return symlinkFreeSpace;
+        return DriveSpaceChecker.GetSymlinkDriveSpace(studyMaterialFolder).freeSpace;
     }
 }

@@ -180,7 +180,7 @@ public class CoreTests
 
         var (root, free, _) = DriveSpaceChecker.GetSymlinkDriveSpace(path);
         Assert.Equal(new DriveInfo(root).AvailableFreeSpace, free, (double)(64 << 20));
-        Assert.True(DriveHelper.getDriveSize() > 0);
+        Assert.True(DriveHelper.getDriveFreeSpace() > 0);
         Assert.True(Directory.Exists(Path.Combine(FileSystem.Current.AppDataDirectory, "LorveRix", "StudyMaterial")));
     }
 
