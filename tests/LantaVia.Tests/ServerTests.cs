@@ -118,6 +118,7 @@ public class ServerTests
         var runtime = Path.Combine(FileSystem.Current.CacheDirectory, "msedgewebview2");
         File.CreateSymbolicLink(runtime, "/bin/sleep");
         Process.Start("sh", ["-c", $"(sh -c \"'{runtime}' 30; :\" >/dev/null 2>&1 &)"]).WaitForExit();
+        Assert.True(SpinWait.SpinUntil(() => Process.GetProcessesByName("msedgewebview2").Length > 0, 5000));
         var other = Process.GetProcessesByName("msedgewebview2").Single();
         try
         {
