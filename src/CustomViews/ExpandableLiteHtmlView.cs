@@ -33,7 +33,6 @@ namespace LantaVia.CustomViews
         public static readonly BindableProperty PopupHeightProperty = BindableProperty.Create(
             nameof(PopupHeight), typeof(double), typeof(ExpandableLiteHtmlView), 500.0);
 
-        // Expose your popup width as a bindable property
         public double PopupWidth
         {
             get => (double)GetValue(PopupWidthProperty);
@@ -45,7 +44,6 @@ namespace LantaVia.CustomViews
             get => (double)GetValue(PopupHeightProperty);
             set => SetValue(PopupHeightProperty, value);
         }
-        // Your known bindable property
         public static readonly BindableProperty HtmlTextProperty = BindableProperty.Create(
             nameof(HtmlText), typeof(string), typeof(ExpandableLiteHtmlView), string.Empty,
             propertyChanged: OnHtmlTextChanged);
@@ -92,7 +90,6 @@ namespace LantaVia.CustomViews
             nameof(ShowReadMoreButton), typeof(bool), typeof(ExpandableLiteHtmlView), true,
             propertyChanged: OnShowReadMoreButtonChanged);
 
-        // You can keep these for external subscription if needed
         public event EventHandler PopupOpened;
         public event EventHandler PopupClosed;
 

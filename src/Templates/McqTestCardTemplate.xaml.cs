@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Maui.Controls;
 using LantaVia.ApiService.NetworkModels; // For McqTestItem
-using Microsoft.Maui.Controls.Xaml;
 
 namespace LantaVia.Templates
 {
