@@ -10,11 +10,14 @@ namespace LantaVia.Factory;
 public class DatabaseFactory
 {
     private LocalDatabase instance;
+    private Task closing = Task.CompletedTask;
 
     public async Task<LocalDatabase> GetDatabaseInstance()
     {
         if (instance == null)
         {
+            // The pool hands out the same connection for the path until the earlier close has run.
+            await closing;
             var connection = new SQLiteAsyncConnection(Path.Combine(FileSystem.Current.AppDataDirectory, "lantavia.db3"));
             await connection.CreateTableAsync<UserInfoRecord>();
             instance = new LocalDatabase(connection);
@@ -25,7 +28,11 @@ public class DatabaseFactory
 
     public void DeleteInstance()
     {
-        instance?.Connection.CloseAsync();
+        if (instance != null)
+        {
+            closing = instance.Connection.CloseAsync();
+        }
+
         instance = null;
     }
 }
